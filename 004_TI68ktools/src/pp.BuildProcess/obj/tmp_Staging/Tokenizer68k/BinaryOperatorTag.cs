@@ -1,0 +1,30 @@
+namespace Tokenizer68k
+{
+	public enum BinaryOperatorTag : ushort
+	{
+		UNDEFINED = 0,
+		STORE_TAG = 0x80,
+		SUCH_THAT_TAG = 0x81,
+		XOR_TAG = 0x82,
+		OR_TAG = 0x83,
+		AND_TAG = 0x84,
+		LT_TAG = 0x85,
+		LTE_TAG = 0x86,
+		EQUALS_TAG = 0x87,
+		GTE_TAG = 0x88,
+		GT_TAG = 0x89,
+		NOT_EQUAL_TAG = 0x8a,
+		ADD_TAG = 0x8b,
+		DOT_ADD_TAG = 0x8c,
+		SUBTRACT_TAG = 0x8d,
+		DOT_SUBTRACT_TAG = 0x8e,
+		MULTIPLY_TAG = 0x8f,
+		DOT_MULTIPLY_TAG = 0x90,
+		DIVIDE_TAG = 0x91,
+		DOT_DIVIDE_TAG = 0x92,
+		EXPONENTIATION_TAG = 0x93,
+		DOT_EXPONENTIATE_TAG = 0x94,
+		CONVERT_TAG = 0xe305,
+		CONCATENATE_TAG = 0xe314
+	}
+}

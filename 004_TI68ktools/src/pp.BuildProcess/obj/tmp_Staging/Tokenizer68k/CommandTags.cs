@@ -1,0 +1,40 @@
+namespace Tokenizer68k
+{
+	public enum CommandTags : byte
+	{
+		CUSTOM_TAG = 0x06,
+		CYCLE_TAG = 0x07,
+		DIALOG_TAG = 0x08,
+		ELSE_TAG = 0x0B,
+		END_CUSTOM_TAG = 0x0C,
+		END_DIALOG_TAG = 0x0D,
+		END_FOR_TAG = 0x0E,
+		END_FUNC_TAG = 0x0F,
+		END_IF_TAG = 0x10,
+		END_LOOP_TAG = 0x11,
+		ENDPROGRAM_TAG = 0x12,
+		END_TBAR_TAG = 0x13,
+		END_TRY_TAG = 0x14,
+		END_WHILE_TAG = 0x15,
+		EXIT_TAG = 0x16,
+		FUNC_TAG = 0x17,
+		LOOP_TAG = 0x18,
+		PROGRAM_TAG = 0x19,
+		THEN_TAG = 0x1C,
+		TOOLBAR_TAG = 0x1D,
+		TRY_TAG = 0x1F,
+		ELSEIF_TAG = 0x39,
+		IF_TAG = 0x3A,
+		IFTHEN_TAG = 0x3B,
+		WHILE_TAG = 0x3D,
+		REQUEST_TAG = 0x43,
+		DROPDOWN_TAG = 0x4C,
+		TITLE_TAG = 0x56,
+		ITEM_TAG = 0x57,
+		TEXT_TAG = 0x62,
+		FOR_TAG = 0x74,
+		LOCAL_TAG = 0x7D,
+		DEFINE_TAG = 0x86,
+		TRYELSE_TAG = 0x87
+	}
+}

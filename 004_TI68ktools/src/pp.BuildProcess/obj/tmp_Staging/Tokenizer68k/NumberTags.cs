@@ -1,0 +1,11 @@
+namespace Tokenizer68k
+{
+	enum NumberTags : byte
+	{
+		NONNEGATIVE_INT_TAG = 0x1F,
+		NEGATIVE_INTEGER_TAG = 0x20,
+		POSITIVE_FRACTION_TAG = 0x21,
+		NEGATIVE_FRACTION_TAG = 0x22,
+		FLOAT_TAG = 0x23
+	}
+}
