@@ -96,7 +96,7 @@ namespace Tokenizer68k
 				utf16[i] = (byte) (character >> 8);
 				i++;
 			}	
-			Encoding ascii = Encoding.Default;
+			Encoding ascii = Encoding.GetEncoding(1252);
 			_byteInput = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, ascii, utf16);
 		}
 
@@ -204,7 +204,7 @@ namespace Tokenizer68k
 		{
 			_dictionary = new FunctionDictionary();
 			string assemblyLoc = Assembly.GetExecutingAssembly().Location;
-			assemblyLoc = assemblyLoc.Substring(0, assemblyLoc.LastIndexOf("\\") + 1);
+			assemblyLoc = assemblyLoc.Substring(0, assemblyLoc.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 			_dictionary.Load(assemblyLoc + @"89Dictionary.xml");
 
 			string strFunctionName;

@@ -4144,6 +4144,10 @@ namespace Tokenizer68k
 			}
 		}
 
+		bool I_TIParser.Tokenize(ParsedObject parsedObject, out byte[] tokenizedBytes) { throw new NotImplementedException(); } //PLACEHOLDER
+		bool I_TIParser.DetokenizeProgram(byte[] b, int start, int length, out string s) { throw new NotImplementedException(); } //PLACEHOLDER
+		bool I_TIParser.DetokenizeFunction(byte[] b, int start, int length, out string s) { throw new NotImplementedException(); } //PLACEHOLDER
+		bool I_TIParser.DetokenizeExpression(byte[] b, int start, int length, out string s) { throw new NotImplementedException(); } //PLACEHOLDER
 		TokenizationErrorInfo I_TIParser.LastTokenizingError 
 		{
 			get 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Text;
 
-using TokensAndFonts;
+using TITokensAndFonts;
 namespace Tokenizer68k
 {
 	/// <summary>

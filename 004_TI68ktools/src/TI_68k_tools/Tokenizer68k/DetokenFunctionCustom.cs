@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Text;
 
-using FunctionDictionary;
+using TIFunctionDictionary;
 
 namespace Tokenizer68k
 {

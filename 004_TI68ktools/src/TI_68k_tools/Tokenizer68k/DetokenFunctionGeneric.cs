@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Text;
 
-using TokensAndFonts;
+using TITokensAndFonts;
 using Utility68k;
-using FunctionDictionary;
+using TIFunctionDictionary;
 
 namespace Tokenizer68k
 {

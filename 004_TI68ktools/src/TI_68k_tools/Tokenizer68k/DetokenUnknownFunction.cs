@@ -1,6 +1,6 @@
 using System.Text;
 
-using FunctionDictionary;
+using TIFunctionDictionary;
 
 namespace Tokenizer68k
 {

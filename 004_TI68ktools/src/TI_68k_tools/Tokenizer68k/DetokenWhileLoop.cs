@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-using TokensAndFonts;
+using TITokensAndFonts;
 namespace Tokenizer68k
 {
 	/// <summary>

@@ -74,7 +74,7 @@ namespace TokenizerZ80
                 ++i;
             }
 
-            Encoding old = Encoding.Default;
+            Encoding old = Encoding.GetEncoding(1252);
             _byteInput = Encoding.Convert(Encoding.Unicode, old, bInput);
         }
 
@@ -223,7 +223,7 @@ namespace TokenizerZ80
             _dictionary = new FunctionDictionary();
 
             string fn = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            fn = fn.Substring(0, fn.LastIndexOf(@"\") + 1);
+            fn = fn.Substring(0, fn.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             _dictionary.Load(fn + @"86Dictionary.xml");
 
             foreach (FunctionEntry fe in _dictionary.Functions)

@@ -371,5 +371,6 @@ namespace TokenizerZ80
 			ErrorTag = 255,
 		}
 		#endregion
+			public bool Detokenize(byte[] data, int start, int length, out string text) { throw new System.NotImplementedException(); } //PLACEHOLDER
 	}
 }
