@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using QuameVik;
+using TIConnectUtilLib;
+using Xunit;
+
+namespace Tests
+{
+	public class LinkAndConnectTests
+	{
+		[Fact]
+		public void TheLinkDeclarationsLoad()
+		{
+			CoClassAttribute coClass = (CoClassAttribute)Attribute.GetCustomAttribute(typeof(TI83Talk), typeof(CoClassAttribute));
+			Assert.Equal(typeof(TI83TalkClass), coClass.CoClass);
+			Assert.Contains(typeof(_ILinkEvents_Event), typeof(TI83TalkClass).GetInterfaces());
+			Assert.Equal(new Guid("BA497E6F-8F50-11D2-B240-00104B2B42CA"), typeof(_ILinkEvents).GUID);
+		}
+
+		[Fact]
+		public void TheFourTIConnectAppsStartFromTheRegisteredFolder()
+		{
+			string testFolder = AppDomain.CurrentDomain.BaseDirectory;
+			string apps = Path.GetFullPath(Path.Combine(testFolder, "../../../../stubs/TIConnectApps/bin/TI Connect"));
+			string registry = Path.Combine(Path.GetTempPath(), "TIConnectRegistry" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(registry, "ClassesRoot/ti connect"));
+			File.WriteAllText(Path.Combine(registry, "ClassesRoot/ti connect/values.xml"),
+				"<values><value name=\"Installation Directory\" type=\"string\">" + apps + "</value></values>");
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+			string started = Path.Combine(apps, "started.txt");
+			File.Delete(started);
+
+			Assert.Equal(apps, TIConnectUtil.ConnectDirectory);
+			TIConnectUtil.LaunchTIConnect();
+			TIConnectUtil.LaunchDeviceExplorer();
+			TIConnectUtil.LaunchScreenCapture();
+			TIConnectUtil.LaunchDataEditor();
+			for (int i = 0; i < 100 && (!File.Exists(started) || File.ReadAllLines(started).Length < 4); i++)
+				Thread.Sleep(100);
+			string[] lines = File.ReadAllLines(started);
+			Array.Sort(lines);
+			Assert.Equal(new string[] { "TIConnect.exe", "TIDataEditor.exe", "TIDeviceExplorer.exe", "TIScreenCapture.exe" }, lines);
+		}
+	}
+}
