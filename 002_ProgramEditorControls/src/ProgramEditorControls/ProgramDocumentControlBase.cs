@@ -59,6 +59,7 @@ namespace ProgramEditorControls
 			//
 			// _lblName
 			//
+			this._lblName.Font = new System.Drawing.Font("Ti92Pluspc", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this._lblName.Location = new System.Drawing.Point(8, 8);
 			this._lblName.Name = "_lblName";
 			this._lblName.Size = new System.Drawing.Size(48, 20);
