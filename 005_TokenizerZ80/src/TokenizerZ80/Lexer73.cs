@@ -450,7 +450,205 @@ namespace TokenizerZ80
             }
         }
 
-            public bool Tokenize(string text, out byte[] tokenized) { throw new System.NotImplementedException(); } //PLACEHOLDER
-        public bool DeTokenize(out string text, byte[] data, int start, int length) { throw new System.NotImplementedException(); } //PLACEHOLDER
+        //Characters that are no dictionary entries, and their tags:
+        //digits, '.', EE, the list's small L and the newline
+        private const string TABLE_CHARACTERS = "0123456789.\u00FB\u00E1\n";
+        private static readonly byte[] TABLE_TAGS = { 0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x3A, 0x3B, 0xEB, 0x3F };
+
+        /// <summary>
+        /// Tokenizes a (parsed) program or expression to the calculator's bytes:
+        /// the number of token bytes (low byte first), then the tokens.
+        /// </summary>
+        /// <param name="text">The program text</param>
+        /// <param name="tokenized">Out: the bytes, or null on failure</param>
+        /// <returns>True on success, false otherwise (see LastTokenizingError).</returns>
+        public bool Tokenize(string text, out byte[] tokenized)
+        {
+            tokenized = null;
+            _lastTokenizingError = null;
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            StartTokenizing(text);
+            _bJustReadNumber = false;
+
+            try
+            {
+                TokenInfo token = GetNextToken();
+                while(token.TokenName != "EOF")
+                {
+                    string source = _strInput.Substring(token.Position, token.Length);
+                    if(token.TokenName == "CR" || token.TokenName == "number" || token.TokenName == "list")
+                    {
+                        //Character by character, as written
+                        if(!WriteCharacters(stream, source, token.Position))
+                            return false;
+                    }
+                    else if(token.TokenName == "string")
+                    {
+                        //Quote, contents, and the closing quote if there is one
+                        bool bClosed = source.Length > 1 && source[source.Length - 1] == '"';
+                        if(!WriteCharacters(stream, "\"", token.Position) ||
+                            !WriteText(stream, source.Substring(1, source.Length - (bClosed ? 2 : 1)), token.Position + 1) ||
+                            (bClosed && !WriteCharacters(stream, "\"", token.Position + source.Length - 1)))
+                            return false;
+                    }
+                    else
+                    {
+                        WriteTag(stream, ((FunctionEntry)token.Value).Tag);
+
+                        //Label and program names are the tokens of their characters
+                        string name = null;
+                        int position = _nPosition;
+                        if(((token.TokenName == "label" || token.TokenName == "goto") && ReadLabel(out name)) ||
+                            (token.TokenName == "program" && ReadIdentifier(out name)))
+                        {
+                            if(!WriteCharacters(stream, name, position))
+                                return false;
+                        }
+                    }
+                    token = GetNextToken();
+                }
+            }
+            catch(LexerException ex)
+            {
+                _lastTokenizingError = new TokenizationErrorInfo(ex.Message, _nPosition - 1);
+                return false;
+            }
+            catch(ParseErrorException ex)
+            {
+                _lastTokenizingError = new TokenizationErrorInfo(ex.Message, ex.Position);
+                return false;
+            }
+
+            int count = (int)stream.Length;
+            tokenized = new byte[count + 2];
+            tokenized[0] = (byte)(count & 0xFF);
+            tokenized[1] = (byte)(count >> 8);
+            Array.Copy(stream.ToArray(), 0, tokenized, 2, count);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes a tag: one byte, or the prefix byte and then the second byte.
+        /// </summary>
+        protected void WriteTag(System.IO.MemoryStream stream, ushort tag)
+        {
+            if(tag > 0xFF)
+            {
+                stream.WriteByte((byte)(tag >> 8));
+            }
+            stream.WriteByte((byte)tag);
+        }
+
+        /// <summary>
+        /// Writes the tags of a text: at each position the longest dictionary or unit token,
+        /// or else a character of the character table.
+        /// </summary>
+        /// <param name="stream">Output</param>
+        /// <param name="text">The text</param>
+        /// <param name="nPosition">Position of the text in the input (for errors)</param>
+        /// <returns>True on success, false otherwise.</returns>
+        protected bool WriteText(System.IO.MemoryStream stream, string text, int nPosition)
+        {
+            int i = 0;
+            while(i < text.Length)
+            {
+                TokenFinderToken foundToken = _tokenFinder.FindTokenAt(text, i, true);
+                TokenFinderToken unitToken = _unitTokenFinder.FindTokenAt(text, i, true);
+                if(unitToken != null && (foundToken == null || unitToken.Input.Length >= foundToken.Input.Length))
+                {
+                    foundToken = unitToken;
+                }
+
+                int index = TABLE_CHARACTERS.IndexOf(text[i]);
+                if(foundToken != null)
+                {
+                    WriteTag(stream, ((FunctionEntry)foundToken.Data).Tag);
+                    i += foundToken.Input.Length;
+                }
+                else if(index >= 0)
+                {
+                    stream.WriteByte(TABLE_TAGS[index]);
+                    i++;
+                }
+                else
+                {
+                    _lastTokenizingError = new TokenizationErrorInfo(GlobalResources.LoadString("UnknownToken"), nPosition + i);
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the tags of a text one character at a time (numbers, list, label and program names).
+        /// </summary>
+        protected bool WriteCharacters(System.IO.MemoryStream stream, string text, int nPosition)
+        {
+            for(int i = 0; i < text.Length; i++)
+            {
+                if(!WriteText(stream, text.Substring(i, 1), nPosition + i))
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Detokenizes calculator bytes (without the length header) to text.
+        /// </summary>
+        /// <param name="text">Out: the text, or null on failure</param>
+        /// <param name="data">The bytes</param>
+        /// <param name="start">First token byte</param>
+        /// <param name="length">Number of token bytes</param>
+        /// <returns>True on success, false otherwise (see LastTokenizingError).</returns>
+        public bool DeTokenize(out string text, byte[] data, int start, int length)
+        {
+            text = null;
+            _lastTokenizingError = null;
+
+            //Prefix bytes: the high bytes of the two-byte tags
+            bool[] prefixes = new bool[256];
+            foreach(FunctionEntry entry in _dictionary.Functions)
+            {
+                if(entry.Tag > 0xFF)
+                    prefixes[entry.Tag >> 8] = true;
+            }
+
+            System.Text.StringBuilder builder = new System.Text.StringBuilder();
+            int i = start;
+            while(i < start + length)
+            {
+                int position = i;
+                ushort tag = data[i++];
+                if(prefixes[tag] && i < start + length)
+                {
+                    tag = (ushort)((tag << 8) | data[i++]);
+                }
+
+                FunctionEntry entry = (FunctionEntry)_reverseTokenFinder.FindToken(tag);
+                if(entry == null)
+                {
+                    entry = (FunctionEntry)_reverseUnitTokenFinder.FindToken(tag);
+                }
+
+                int index = tag > 0xFF ? -1 : Array.IndexOf(TABLE_TAGS, (byte)tag);
+                if(entry != null)
+                {
+                    builder.Append(entry.Name);
+                }
+                else if(index >= 0)
+                {
+                    builder.Append(TABLE_CHARACTERS[index]);
+                }
+                else
+                {
+                    _lastTokenizingError = new TokenizationErrorInfo(
+                        String.Format(GlobalResources.LoadString("TagNotFound"), tag.ToString("X")), position);
+                    return false;
+                }
+            }
+
+            text = builder.ToString();
+            return true;
+        }
     }
 }

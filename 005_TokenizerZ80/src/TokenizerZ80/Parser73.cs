@@ -1764,7 +1764,9 @@ namespace TokenizerZ80
 				return false;
 			if(!(parsedObject.Data is String))
 				return false;
-			return _lexer.Tokenize((String)parsedObject.Data, out tokenizedBytes);		
+			bool bTokenized = _lexer.Tokenize((String)parsedObject.Data, out tokenizedBytes);
+			_bLastTokenizedInput = tokenizedBytes;
+			return bTokenized;		
 		}
 
 		public bool DetokenizeProgram(byte[] tokenizedBytes, int start, int length, out string strProgram)
