@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
 using ProgramEditorResourceManager;
 using TIFunctionDictionary;
 using TIParserLib;
@@ -25,6 +27,11 @@ namespace TokenizerZ80
         private bool _bUses83PSpecificStuff = false;
         private bool _bUses84PSpecificStuff = false;
         private bool _bUsesClockStuff = false;
+
+        //Characters the lexer reads itself (digits, '.', EE, the list sign, newline) and their tags
+        private const string TABLE_CHARACTERS = "0123456789.\u00FB\u00E1\n";
+        private static readonly byte[] _tableTags = { 0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x3A, 0x3B, 0xEB, 0x3F };
+        private const byte QUOTE_TAG = 0x2A;
 
         /// <summary>
         /// Creates a new lexer object.
@@ -508,7 +515,205 @@ namespace TokenizerZ80
             }
         }
 
-            public bool Tokenize(string text, out byte[] tokenized) { throw new System.NotImplementedException(); } //PLACEHOLDER
-        public bool DeTokenize(out string text, byte[] data, int start, int length) { throw new System.NotImplementedException(); } //PLACEHOLDER
+        /// <summary>
+        /// Tokenizes a program or expression: a 2-byte length of the tags (low byte first), then the tags.
+        /// Sets the flags CompatibilityVersion reports.
+        /// </summary>
+        /// <param name="text">The text, as the parser read it</param>
+        /// <param name="tokenized">Out: the length and the tags, or null on failure</param>
+        /// <returns>True on success, false otherwise (see LastTokenizingError)</returns>
+        public bool Tokenize(string text, out byte[] tokenized)
+        {
+            List<byte> output = new List<byte>();
+            tokenized = null;
+            _lastTokenizingError = null;
+            _bUses83PSpecificStuff = false;
+            _bUses84PSpecificStuff = false;
+            _bUsesClockStuff = false;
+            _bJustReadNumber = false;
+            StartTokenizing(text);
+
+            try
+            {
+                TokenInfo token = GetNextToken();
+                while(token.TokenName != "EOF")
+                {
+                    string str = _strInput.Substring(token.Position, token.Length);
+                    if(token.TokenName == "string")
+                    {
+                        //Quote, the contents as tokens, and the closing quote if there is one
+                        bool bClosed = str.Length > 1 && str[str.Length - 1] == '"';
+                        output.Add(QUOTE_TAG);
+                        if(!TokenizeCharacters(str.Substring(1, str.Length - (bClosed ? 2 : 1)), token.Position + 1, true, output))
+                        {
+                            return false;
+                        }
+                        if(bClosed)
+                        {
+                            output.Add(QUOTE_TAG);
+                        }
+                    }
+                    else if(token.TokenName == "CR" || token.TokenName == "number" || token.TokenName == "list")
+                    {
+                        //Character by character, as written
+                        if(!TokenizeCharacters(str, token.Position, false, output))
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        AddEntry((FunctionEntry)token.Value, output);
+
+                        string name = null;
+                        int pos = _nPosition;
+                        if(token.TokenName == "label" || token.TokenName == "goto")
+                        {
+                            ReadLabel(out name);
+                        }
+                        else if(token.TokenName == "program")
+                        {
+                            ReadIdentifier(out name);
+                        }
+                        if(name != null && !TokenizeCharacters(name, pos, false, output))
+                        {
+                            return false;
+                        }
+                    }
+                    token = GetNextToken();
+                }
+            }
+            catch(ParseErrorException e)
+            {
+                _lastTokenizingError = new TokenizationErrorInfo(e.Message, e.Position);
+                return false;
+            }
+            catch(LexerException e)
+            {
+                _lastTokenizingError = new TokenizationErrorInfo(e.Message, _nPosition - 1);
+                return false;
+            }
+
+            tokenized = new byte[output.Count + 2];
+            tokenized[0] = (byte)(output.Count & 0xFF);
+            tokenized[1] = (byte)(output.Count >> 8);
+            output.CopyTo(tokenized, 2);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the tags of a text: dictionary tokens, or the characters the lexer reads itself.
+        /// </summary>
+        /// <param name="text">The text</param>
+        /// <param name="position">Position of the text in the input, for errors</param>
+        /// <param name="bLongest">True: longest dictionary token at each position; false: one token a character</param>
+        /// <param name="output">The tags are added here</param>
+        /// <returns>True on success, false on an unknown character</returns>
+        private bool TokenizeCharacters(string text, int position, bool bLongest, List<byte> output)
+        {
+            int n = 0;
+            while(n < text.Length)
+            {
+                TokenFinderToken found = _tokenFinder.FindTokenAt(bLongest ? text : text.Substring(n, 1), bLongest ? n : 0, true);
+                int index = TABLE_CHARACTERS.IndexOf(text[n]);
+                if(found != null)
+                {
+                    AddEntry((FunctionEntry)found.Data, output);
+                    n += found.Input.Length;
+                }
+                else if(index >= 0)
+                {
+                    output.Add(_tableTags[index]);
+                    n++;
+                }
+                else
+                {
+                    _lastTokenizingError = new TokenizationErrorInfo(GlobalResources.LoadString("UnknownToken"), position + n);
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the tag of an entry (prefix byte first) and notes the models it needs.
+        /// </summary>
+        /// <param name="entry">The entry</param>
+        /// <param name="output">The tag is added here</param>
+        private void AddEntry(FunctionEntry entry, List<byte> output)
+        {
+            if(entry.Tag > 0xFF)
+            {
+                output.Add((byte)(entry.Tag >> 8));
+            }
+            output.Add((byte)(entry.Tag & 0xFF));
+
+            if((entry.Flags & TI83FamilyFunctionFlags.Requires83PlusFlag) > 0)
+            {
+                _bUses83PSpecificStuff = true;
+            }
+            if((entry.Flags & TI83FamilyFunctionFlags.RequiresChameleonFlag) > 0)
+            {
+                _bUses84PSpecificStuff = true;
+            }
+            if((entry.Flags & TI83FamilyFunctionFlags.RequiresClockFlag) > 0)
+            {
+                _bUsesClockStuff = true;
+            }
+        }
+
+        /// <summary>
+        /// Turns tags back into text. A token this model lacks makes it fail.
+        /// </summary>
+        /// <param name="text">Out: the text, or null on failure</param>
+        /// <param name="data">The tags</param>
+        /// <param name="start">Index of the first tag</param>
+        /// <param name="length">Number of bytes</param>
+        /// <returns>True on success, false otherwise (see LastTokenizingError)</returns>
+        public bool DeTokenize(out string text, byte[] data, int start, int length)
+        {
+            StringBuilder builder = new StringBuilder();
+            bool[] bIsPrefix = new bool[256];
+            text = null;
+            _lastTokenizingError = null;
+
+            foreach(FunctionEntry entry in _dictionary.Functions)
+            {
+                if(entry.Tag > 0xFF)
+                {
+                    bIsPrefix[entry.Tag >> 8] = true;
+                }
+            }
+
+            int n = start;
+            while(n < start + length)
+            {
+                int pos = n;
+                ushort tag = data[n++];
+                if(bIsPrefix[tag] && n < start + length)
+                {
+                    tag = (ushort)((tag << 8) | data[n++]);
+                }
+
+                int index = tag > 0xFF ? -1 : Array.IndexOf(_tableTags, (byte)tag);
+                FunctionEntry entry = _reverseTokenFinder.FindToken(tag) as FunctionEntry;
+                if(index >= 0)
+                {
+                    builder.Append(TABLE_CHARACTERS[index]);
+                }
+                else if(entry != null)
+                {
+                    builder.Append(entry.Name);
+                }
+                else
+                {
+                    _lastTokenizingError = new TokenizationErrorInfo(
+                        string.Format(GlobalResources.LoadString("TagNotFound"), "0x" + tag.ToString("X2")), pos);
+                    return false;
+                }
+            }
+            text = builder.ToString();
+            return true;
+        }
     }
 }

@@ -1532,7 +1532,9 @@ namespace TokenizerZ80
 			if( parsedObject.Data is string == false )
 				return false;
 
-			return _lexer.Tokenize((string)parsedObject.Data, out tokenizedBytes);
+			bool bResult = _lexer.Tokenize((string)parsedObject.Data, out tokenizedBytes);
+			_bLastTokenizedInput = tokenizedBytes;
+			return bResult;
 		}
 
 		public bool DetokenizeProgram( byte[] tokenizedBytes, int start, int length, out string strProgram )
