@@ -553,15 +553,7 @@ namespace TokenizerZ80
                             output.Add(QUOTE_TAG);
                         }
                     }
-                    else if(token.TokenName == "CR" || token.TokenName == "number" || token.TokenName == "list")
-                    {
-                        //Character by character, as written
-                        if(!TokenizeCharacters(str, token.Position, false, output))
-                        {
-                            return false;
-                        }
-                    }
-                    else
+                    else if(token.Value is FunctionEntry)
                     {
                         AddEntry((FunctionEntry)token.Value, output);
 
@@ -576,6 +568,14 @@ namespace TokenizerZ80
                             ReadIdentifier(out name);
                         }
                         if(name != null && !TokenizeCharacters(name, pos, false, output))
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        //CR, number or list name: character by character, as written
+                        if(!TokenizeCharacters(str, token.Position, false, output))
                         {
                             return false;
                         }
