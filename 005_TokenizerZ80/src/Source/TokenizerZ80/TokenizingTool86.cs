@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Text;
 using TIParserLib;
 using TIFunctionDictionary;
 using TITokensAndFonts;
@@ -15,7 +16,7 @@ namespace TokenizerZ80
 		private TokenizationErrorInfo _lastTokenizingError;
 		private byte[] _tokenizedBytes;
 		private bool _bJustSawConvert;
-		private FunctionEntry _lastUnit;
+		private string _lastUnit;
 		private Hashtable _specialOutputNames;
 		private Hashtable _specialVarNames;
 		private uint _currentTokenizedLength = 0;
@@ -34,6 +35,113 @@ namespace TokenizerZ80
 			strDetokenized = TokensAndFonts.ConvertInternalToPC(textBytes, 0, length, TIInternalCharacterSet.TI86, TIPCFont.TI86);
 			strDetokenized = strDetokenized.Replace('Ö', '\n');
 			return true;
+		}
+
+		//Reverses AddToken: tags back to their names and the name, number and string records back to their text.
+		//The lexer skips spaces, so they are put back where the spacing flags ask for them or where the
+		//pieces would otherwise run together into other tokens.
+		public bool Detokenize(byte[] data, int start, int length, out string text)
+		{
+			StringBuilder result = new StringBuilder(length * 2);
+			int end = start + length;
+			int position = start;
+			int lastFlags = -1; //-1 at the start of a line
+			bool bLastWasNumber = false;
+			while (position < end)
+			{
+				byte tag = data[position++];
+				string piece;
+				int flags = 0;
+				bool bNumber = false;
+				switch (tag)
+				{
+					case (byte)SpecialTags.NewLineTag:
+						result.Append('\n');
+						lastFlags = -1;
+						continue;
+					case (byte)SpecialTags.NumberTag:
+					case (byte)SpecialTags.StringTag:
+						int textEnd = Array.IndexOf(data, (byte)0, position, end - position);
+						piece = ReadText(data, position, textEnd - position);
+						position = textEnd + 1;
+						bNumber = tag == (byte)SpecialTags.NumberTag;
+						if (!bNumber)
+						{
+							piece = "\"" + piece + "\"";
+							flags = TI86FunctionFlags.DoNotNeedSpaceBefore | TI86FunctionFlags.DoNotNeedSpaceAfter;
+						}
+						break;
+					case (byte)SpecialTags.VarTag:
+					case (byte)SpecialTags.VarEqTag:
+					case (byte)SpecialTags.VarOutTag:
+						piece = ReadText(data, position + 1, data[position]);
+						position += 1 + data[position];
+						break;
+					case (byte)SpecialTags.ToTag:
+						//source unit, the conversion arrow (0xE5 in the PC font), destination unit
+						piece = ReadNamedVariable(data, ref position) + (char)0xE5 + ReadNamedVariable(data, ref position);
+						break;
+					default:
+						if (tag >= (byte)SpecialTags.VarTag1 && tag <= (byte)SpecialTags.VarTag8)
+						{
+							position--;
+							piece = ReadNamedVariable(data, ref position);
+							break;
+						}
+						ushort fullTag = tag;
+						if (tag == (byte)SpecialTags.SecondaryTag || tag == (byte)SpecialTags.VarSysTag)
+						{
+							fullTag = (ushort)((tag << 8) | data[position++]);
+						}
+						FunctionEntry entry = _lexer.Detokenizer.FindToken(fullTag) as FunctionEntry;
+						if (entry == null)
+						{
+							_lastTokenizingError = new TokenizationErrorInfo(string.Format(ProgramEditorResourceManager.GlobalResources.LoadString("TagNotFound"), fullTag.ToString("X")), position - 1);
+							text = null;
+							return false;
+						}
+						piece = entry.Name;
+						flags = entry.Flags;
+						break;
+				}
+				if (lastFlags >= 0 && NeedsSpace(lastFlags, bLastWasNumber, flags, bNumber, piece))
+				{
+					result.Append(' ');
+				}
+				result.Append(piece);
+				lastFlags = flags;
+				bLastWasNumber = bNumber;
+			}
+			text = result.ToString();
+			return true;
+		}
+
+		private static bool NeedsSpace(int lastFlags, bool bLastWasNumber, int flags, bool bNumber, string piece)
+		{
+			if ((lastFlags & TI86FunctionFlags.AlwaysPutSpaceAfter) != 0 || (flags & TI86FunctionFlags.AlwaysPutSpaceBefore) != 0)
+			{
+				return true;
+			}
+			if ((lastFlags & TI86FunctionFlags.DoNotNeedSpaceAfter) != 0 || (flags & TI86FunctionFlags.DoNotNeedSpaceBefore) != 0)
+			{
+				return false;
+			}
+			//a number ends before a letter, but runs on into digits
+			return !bLastWasNumber || bNumber || char.IsDigit(piece[0]);
+		}
+
+		private string ReadText(byte[] data, int start, int length)
+		{
+			return TokensAndFonts.ConvertInternalToPC(data, start, length, TIInternalCharacterSet.TI86, TIPCFont.TI86);
+		}
+
+		//a name of 1 to 8 characters whose length is in its tag (VarTag1 to VarTag8)
+		private string ReadNamedVariable(byte[] data, ref int position)
+		{
+			int length = data[position] - (int)SpecialTags.VarTag;
+			string name = ReadText(data, position + 1, length);
+			position += 1 + length;
+			return name;
 		}
 		#endregion
 
@@ -203,7 +311,7 @@ namespace TokenizerZ80
 
 			if (token.TokenName == "unit")
 			{
-				FunctionEntry unit = token.Value as FunctionEntry;
+				string unit = token.Value as string;
 				if (unit != null)
 				{
 					if (!_bJustSawConvert)
@@ -213,8 +321,8 @@ namespace TokenizerZ80
 					}
 					_bJustSawConvert = false;
 					AddToTokenizedBytes((byte)SpecialTags.ToTag);
-					AddNamedVariable(_lastUnit.Token);
-					AddNamedVariable(unit.Token);
+					AddNamedVariable(_lastUnit);
+					AddNamedVariable(unit);
 				}
 				return;
 			}
@@ -371,6 +479,5 @@ namespace TokenizerZ80
 			ErrorTag = 255,
 		}
 		#endregion
-			public bool Detokenize(byte[] data, int start, int length, out string text) { throw new System.NotImplementedException(); } //PLACEHOLDER
 	}
 }
