@@ -58,6 +58,7 @@ namespace TokenizerZ80
         public void StartTokenizing(string strInput)
         {
             _nPosition = 0;
+            _lastConvertPosition = -2;
             _strInput = strInput;
 
             // A little hack because the lexer needs 8-bit characters instead of the 16-bit

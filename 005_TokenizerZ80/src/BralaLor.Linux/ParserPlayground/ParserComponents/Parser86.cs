@@ -1092,6 +1092,7 @@ namespace TokenizerZ80
                         ReduceBegin(1);
                         ReduceFinalize(new TokenInfo("START", _aryReduceList[0]));
                         parsedObject = new ParsedObject(strInput);
+                        _bLastTokenizedInput = _tokenizer.TokenizedBytes;
                         return true;
                     }
                     _lastError = new ParseErrorException(ProgramEditorResourceManager.GlobalResources.LoadString("UnexpectedToken"), PeekToken().Position, PeekToken().Length);
@@ -1131,7 +1132,8 @@ namespace TokenizerZ80
                     {
                         ReduceBegin(1);
                         ReduceFinalize(new TokenInfo("START", _aryReduceList[0]));
-                        parsedObject = new ParsedObject(_tokenizer.TokenizedBytes);
+                        _bLastTokenizedInput = _tokenizer.TokenizedBytes;
+                        parsedObject = new ParsedObject(_bLastTokenizedInput);
                         return true;
                     }
                     _lastError = new ParseErrorException(ProgramEditorResourceManager.GlobalResources.LoadString("UnexpectedToken"), PeekToken().Position, PeekToken().Length);
