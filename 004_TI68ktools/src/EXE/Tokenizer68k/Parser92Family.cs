@@ -4144,10 +4144,154 @@ namespace Tokenizer68k
 			}
 		}
 
-		bool I_TIParser.Tokenize(ParsedObject parsedObject, out byte[] tokenizedBytes) { throw new NotImplementedException(); } //PLACEHOLDER
-		bool I_TIParser.DetokenizeProgram(byte[] b, int start, int length, out string s) { throw new NotImplementedException(); } //PLACEHOLDER
-		bool I_TIParser.DetokenizeFunction(byte[] b, int start, int length, out string s) { throw new NotImplementedException(); } //PLACEHOLDER
-		bool I_TIParser.DetokenizeExpression(byte[] b, int start, int length, out string s) { throw new NotImplementedException(); } //PLACEHOLDER
+		/// <summary>
+		/// Turn a parsed program, function or expression into the calculator's token bytes
+		/// </summary>
+		/// <param name="parsedObject">the parse tree as generated for a correct input</param>
+		/// <param name="tokenizedBytes">a 2-byte big-endian length followed by the tokens</param>
+		/// <returns>true iff the parsed object could be tokenized</returns>
+		bool I_TIParser.Tokenize(ParsedObject parsedObject, out byte[] tokenizedBytes)
+		{
+			tokenizedBytes = null;
+
+			ElementBase element = parsedObject.Data as ElementBase;
+			if (element == null)
+			{
+				_lastTokenizingError = new TokenizationErrorInfo(ProgramEditorResourceManager.GlobalResources.LoadString("SyntaxError"), 0);
+				return false;
+			}
+
+			FileDataObject dataObject = new FileDataObject(element);
+			tokenizedBytes = new byte[dataObject.Length];
+			dataObject.WriteObject(tokenizedBytes, 0);
+			return true;
+		}
+		/// <summary>
+		/// Detokenize a program
+		/// </summary>
+		/// <param name="tokenizedBytes">The bytes to detokenize</param>
+		/// <param name="start">the location of the 2-byte length in the byte array</param>
+		/// <param name="length">the length of the program data, including the 2-byte length</param>
+		/// <param name="strProgram">the program text</param>
+		/// <returns>true if the detokenization was successful</returns>
+		bool I_TIParser.DetokenizeProgram(byte[] tokenizedBytes, int start, int length, out string strProgram)
+		{
+			strProgram = null;
+			int nPosition = start + length - 1;
+
+			try
+			{
+				if (tokenizedBytes[nPosition] != (byte)MiscTags.USER_DEFINED)
+					throw new DetokenizationException("Program expected");
+				nPosition -= 4;
+
+				DetokenParameterList detokParameters = new DetokenParameterList();
+				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokParameters);
+
+				DetokenProgramBlock detokBlock = new DetokenProgramBlock();
+				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokBlock);
+
+				if (nPosition != start + 1)
+					throw new DetokenizationException("Program length mismatch");
+
+				System.Text.StringBuilder sb = new System.Text.StringBuilder();
+				detokParameters.OutputToken(sb);
+				sb.Append('\n');
+				detokBlock.OutputToken(sb);
+				strProgram = sb.ToString();
+				return true;
+			}
+			catch (Exception e)
+			{
+				_lastTokenizingError = new TokenizationErrorInfo(e.Message, nPosition);
+				return false;
+			}
+		}
+		/// <summary>
+		/// Detokenize a function, in its Func...EndFunc or its one-line form
+		/// </summary>
+		/// <param name="tokenizedBytes">The bytes to detokenize</param>
+		/// <param name="start">the location of the 2-byte length in the byte array</param>
+		/// <param name="length">the length of the function data, including the 2-byte length</param>
+		/// <param name="strFunction">the function text</param>
+		/// <returns>true if the detokenization was successful</returns>
+		bool I_TIParser.DetokenizeFunction(byte[] tokenizedBytes, int start, int length, out string strFunction)
+		{
+			strFunction = null;
+			int nPosition = start + length - 1;
+
+			try
+			{
+				if (tokenizedBytes[nPosition] != (byte)MiscTags.USER_DEFINED)
+					throw new DetokenizationException("Function expected");
+				nPosition -= 4;
+
+				DetokenParameterList detokParameters = new DetokenParameterList();
+				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokParameters);
+
+				DetokenBase detokBody;
+				if (tokenizedBytes[nPosition] == (byte)MiscTags.COMMAND_TAG && tokenizedBytes[nPosition - 1] == (byte)CommandTags.FUNC_TAG)
+					detokBody = new DetokenFunctionBlock();
+				else
+					detokBody = new DetokenExpression();
+				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokBody);
+
+				//an expression leaves the end of the function to us
+				if (detokBody is DetokenExpression)
+				{
+					if (tokenizedBytes[nPosition] != (byte)MiscTags.END_OF_SEGMENT_TAG)
+						throw new DetokenizationException("End of function expected");
+					nPosition--;
+				}
+
+				if (nPosition != start + 1)
+					throw new DetokenizationException("Function length mismatch");
+
+				System.Text.StringBuilder sb = new System.Text.StringBuilder();
+				detokParameters.OutputToken(sb);
+				sb.Append('\n');
+				detokBody.OutputToken(sb);
+				strFunction = sb.ToString();
+				return true;
+			}
+			catch (Exception e)
+			{
+				_lastTokenizingError = new TokenizationErrorInfo(e.Message, nPosition);
+				return false;
+			}
+		}
+		/// <summary>
+		/// Detokenize an expression
+		/// </summary>
+		/// <param name="tokenizedBytes">The bytes to detokenize</param>
+		/// <param name="start">the location of the 2-byte length in the byte array</param>
+		/// <param name="length">the length of the expression data, including the 2-byte length</param>
+		/// <param name="strExpression">the expression text</param>
+		/// <returns>true if the detokenization was successful</returns>
+		bool I_TIParser.DetokenizeExpression(byte[] tokenizedBytes, int start, int length, out string strExpression)
+		{
+			strExpression = null;
+			int nPosition = start + length - 1;
+
+			try
+			{
+				DetokenExpression detokExpression = new DetokenExpression();
+				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokExpression);
+
+				if (nPosition != start + 1)
+					throw new DetokenizationException("Expression length mismatch");
+
+				System.Text.StringBuilder sb = new System.Text.StringBuilder();
+				detokExpression.OutputToken(sb);
+				strExpression = sb.ToString();
+				return true;
+			}
+			catch (Exception e)
+			{
+				_lastTokenizingError = new TokenizationErrorInfo(e.Message, nPosition);
+				return false;
+			}
+		}
 		TokenizationErrorInfo I_TIParser.LastTokenizingError 
 		{
 			get 
