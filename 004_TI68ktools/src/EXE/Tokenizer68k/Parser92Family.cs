@@ -4082,10 +4082,12 @@ namespace Tokenizer68k
 
 						
                     this._lastError = new ParseErrorException(ProgramEditorResourceManager.GlobalResources.LoadString("UnexpectedToken"), PeekToken().Position, PeekToken().Length);
+                    parsedObject = new ParsedObject(strInput);
                     return false;
                 }
 				
                 this._lastError = new ParseErrorException(ProgramEditorResourceManager.GlobalResources.LoadString("UnexpectedToken"), PeekToken().Position, PeekToken().Length);
+                parsedObject = new ParsedObject(strInput);
                 return false;
             }
             catch (ParseErrorException e) 
