@@ -53,28 +53,34 @@ namespace TIParserLib
 
 		public TokenFinderToken FindTokenAt(string text, int pos)
 		{
-			return Find(text, pos, StringComparison.Ordinal);
+			return Find(text, pos, false);
 		}
 
 		public TokenFinderToken FindTokenAt(string text, int pos, bool bLongest)
 		{
-			return Find(text, pos, StringComparison.Ordinal);
+			return Find(text, pos, false);
 		}
 
 		/// <summary>
-		/// Like FindTokenAt, but ignores the case of letters.
+		/// Like FindTokenAt, but ignores the case of the letters a-z: the calculators' other characters
+		/// (such as the PC font's œ for ≤ and Œ for Σ) stay distinct.
 		/// </summary>
 		public TokenFinderToken FindTokenNoCase(string text, int pos, bool bExact)
 		{
-			return Find(text, pos, StringComparison.OrdinalIgnoreCase);
+			return Find(text, pos, true);
 		}
 
 		public TokenFinderToken FindTokenNoCase(string text, int pos, bool bExact, bool bLongest)
 		{
-			return Find(text, pos, StringComparison.OrdinalIgnoreCase);
+			return Find(text, pos, true);
 		}
 
-		private TokenFinderToken Find(string text, int pos, StringComparison comparison)
+		private static char FoldAscii(char c)
+		{
+			return c >= 'A' && c <= 'Z' ? (char)(c - 'A' + 'a') : c;
+		}
+
+		private TokenFinderToken Find(string text, int pos, bool bIgnoreCase)
 		{
 			TokenFinderToken best = null;
 			foreach (TokenFinderToken token in _tokens)
@@ -82,7 +88,10 @@ namespace TIParserLib
 				int length = token.Input.Length;
 				if (length == 0 || pos + length > text.Length || (best != null && length <= best.Input.Length))
 					continue;
-				if (string.Compare(text, pos, token.Input, 0, length, comparison) == 0)
+				int i = 0;
+				while (i < length && (bIgnoreCase ? FoldAscii(text[pos + i]) == FoldAscii(token.Input[i]) : text[pos + i] == token.Input[i]))
+					i++;
+				if (i == length)
 					best = token;
 			}
 			return best;
