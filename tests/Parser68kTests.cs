@@ -81,8 +81,11 @@ namespace Tests
 			Assert.False(parser.ParseProgram("()\nPrgm\nIf x Then\nEndPrgm", out parsed));
 			Assert.False(parser.Tokenize(parsed, out bytes));
 			Assert.NotNull(parser.LastTokenizingError);
-			Assert.False(parser.ParseExpression("2)", out parsed));
-			Assert.False(parser.Tokenize(parsed, out bytes));
+			foreach (string expression in new string[] { "2)", ")" })
+			{
+				Assert.False(parser.ParseExpression(expression, out parsed));
+				Assert.False(parser.Tokenize(parsed, out bytes));
+			}
 
 			Assert.True(parser.ParseExpression("x^2-1", out parsed));
 			Assert.True(parser.Tokenize(parsed, out bytes));
