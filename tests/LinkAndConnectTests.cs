@@ -33,15 +33,15 @@ namespace Tests
 			File.Delete(started);
 
 			Assert.Equal(apps, TIConnectUtil.ConnectDirectory);
-			TIConnectUtil.LaunchTIConnect();
-			TIConnectUtil.LaunchDeviceExplorer();
-			TIConnectUtil.LaunchScreenCapture();
-			TIConnectUtil.LaunchDataEditor();
-			for (int i = 0; i < 100 && (!File.Exists(started) || File.ReadAllLines(started).Length < 4); i++)
-				Thread.Sleep(100);
-			string[] lines = File.ReadAllLines(started);
-			Array.Sort(lines);
-			Assert.Equal(new string[] { "TIConnect.exe", "TIDataEditor.exe", "TIDeviceExplorer.exe", "TIScreenCapture.exe" }, lines);
+			// one at a time: the stand-ins add their lines to the same file
+			ThreadStart[] launchers = { TIConnectUtil.LaunchTIConnect, TIConnectUtil.LaunchDeviceExplorer, TIConnectUtil.LaunchScreenCapture, TIConnectUtil.LaunchDataEditor };
+			for (int n = 0; n < launchers.Length; n++)
+			{
+				launchers[n]();
+				for (int i = 0; i < 100 && (!File.Exists(started) || File.ReadAllLines(started).Length <= n); i++)
+					Thread.Sleep(100);
+			}
+			Assert.Equal(new string[] { "TIConnect.exe", "TIDeviceExplorer.exe", "TIScreenCapture.exe", "TIDataEditor.exe" }, File.ReadAllLines(started));
 		}
 	}
 }

@@ -4178,36 +4178,7 @@ namespace Tokenizer68k
 		/// <returns>true if the detokenization was successful</returns>
 		bool I_TIParser.DetokenizeProgram(byte[] tokenizedBytes, int start, int length, out string strProgram)
 		{
-			strProgram = null;
-			int nPosition = start + length - 1;
-
-			try
-			{
-				if (tokenizedBytes[nPosition] != (byte)MiscTags.USER_DEFINED)
-					throw new DetokenizationException("Program expected");
-				nPosition -= 4;
-
-				DetokenParameterList detokParameters = new DetokenParameterList();
-				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokParameters);
-
-				DetokenProgramBlock detokBlock = new DetokenProgramBlock();
-				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokBlock);
-
-				if (nPosition != start + 1)
-					throw new DetokenizationException("Program length mismatch");
-
-				System.Text.StringBuilder sb = new System.Text.StringBuilder();
-				detokParameters.OutputToken(sb);
-				sb.Append('\n');
-				detokBlock.OutputToken(sb);
-				strProgram = sb.ToString();
-				return true;
-			}
-			catch (Exception e)
-			{
-				_lastTokenizingError = new TokenizationErrorInfo(e.Message, nPosition);
-				return false;
-			}
+			return DetokenizeUserDefined(tokenizedBytes, start, length, false, out strProgram);
 		}
 		/// <summary>
 		/// Detokenize a function, in its Func...EndFunc or its one-line form
@@ -4219,20 +4190,35 @@ namespace Tokenizer68k
 		/// <returns>true if the detokenization was successful</returns>
 		bool I_TIParser.DetokenizeFunction(byte[] tokenizedBytes, int start, int length, out string strFunction)
 		{
-			strFunction = null;
+			return DetokenizeUserDefined(tokenizedBytes, start, length, true, out strFunction);
+		}
+		/// <summary>
+		/// Detokenize a program or a function: its parameter list, then its body
+		/// </summary>
+		/// <param name="tokenizedBytes">The bytes to detokenize</param>
+		/// <param name="start">the location of the 2-byte length in the byte array</param>
+		/// <param name="length">the length of the data, including the 2-byte length</param>
+		/// <param name="bFunction">true for a function, false for a program</param>
+		/// <param name="strText">the program or function text</param>
+		/// <returns>true if the detokenization was successful</returns>
+		protected bool DetokenizeUserDefined(byte[] tokenizedBytes, int start, int length, bool bFunction, out string strText)
+		{
+			strText = null;
 			int nPosition = start + length - 1;
 
 			try
 			{
 				if (tokenizedBytes[nPosition] != (byte)MiscTags.USER_DEFINED)
-					throw new DetokenizationException("Function expected");
+					throw new DetokenizationException(bFunction ? "Function expected" : "Program expected");
 				nPosition -= 4;
 
 				DetokenParameterList detokParameters = new DetokenParameterList();
 				nPosition -= DetokenizeEngine(tokenizedBytes, nPosition, detokParameters);
 
 				DetokenBase detokBody;
-				if (tokenizedBytes[nPosition] == (byte)MiscTags.COMMAND_TAG && tokenizedBytes[nPosition - 1] == (byte)CommandTags.FUNC_TAG)
+				if (!bFunction)
+					detokBody = new DetokenProgramBlock();
+				else if (tokenizedBytes[nPosition] == (byte)MiscTags.COMMAND_TAG && tokenizedBytes[nPosition - 1] == (byte)CommandTags.FUNC_TAG)
 					detokBody = new DetokenFunctionBlock();
 				else
 					detokBody = new DetokenExpression();
@@ -4247,13 +4233,13 @@ namespace Tokenizer68k
 				}
 
 				if (nPosition != start + 1)
-					throw new DetokenizationException("Function length mismatch");
+					throw new DetokenizationException("Length mismatch");
 
 				System.Text.StringBuilder sb = new System.Text.StringBuilder();
 				detokParameters.OutputToken(sb);
 				sb.Append('\n');
 				detokBody.OutputToken(sb);
-				strFunction = sb.ToString();
+				strText = sb.ToString();
 				return true;
 			}
 			catch (Exception e)
