@@ -450,10 +450,6 @@ namespace TokenizerZ80
             }
         }
 
-        //Characters that are no dictionary entries, and their tags:
-        //digits, '.', EE, the list's small L and the newline
-        private const string TABLE_CHARACTERS = "0123456789.\u00FB\u00E1\n";
-        private static readonly byte[] TABLE_TAGS = { 0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x3A, 0x3B, 0xEB, 0x3F };
 
         /// <summary>
         /// Tokenizes a (parsed) program or expression to the calculator's bytes:
@@ -559,7 +555,7 @@ namespace TokenizerZ80
                     foundToken = unitToken;
                 }
 
-                int index = TABLE_CHARACTERS.IndexOf(text[i]);
+                int index = Lexer83Family.TABLE_CHARACTERS.IndexOf(text[i]);
                 if(foundToken != null)
                 {
                     WriteTag(stream, ((FunctionEntry)foundToken.Data).Tag);
@@ -567,7 +563,7 @@ namespace TokenizerZ80
                 }
                 else if(index >= 0)
                 {
-                    stream.WriteByte(TABLE_TAGS[index]);
+                    stream.WriteByte(Lexer83Family.TABLE_TAGS[index]);
                     i++;
                 }
                 else
@@ -602,53 +598,7 @@ namespace TokenizerZ80
         /// <returns>True on success, false otherwise (see LastTokenizingError).</returns>
         public bool DeTokenize(out string text, byte[] data, int start, int length)
         {
-            text = null;
-            _lastTokenizingError = null;
-
-            //Prefix bytes: the high bytes of the two-byte tags
-            bool[] prefixes = new bool[256];
-            foreach(FunctionEntry entry in _dictionary.Functions)
-            {
-                if(entry.Tag > 0xFF)
-                    prefixes[entry.Tag >> 8] = true;
-            }
-
-            System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            int i = start;
-            while(i < start + length)
-            {
-                int position = i;
-                ushort tag = data[i++];
-                if(prefixes[tag] && i < start + length)
-                {
-                    tag = (ushort)((tag << 8) | data[i++]);
-                }
-
-                FunctionEntry entry = (FunctionEntry)_reverseTokenFinder.FindToken(tag);
-                if(entry == null)
-                {
-                    entry = (FunctionEntry)_reverseUnitTokenFinder.FindToken(tag);
-                }
-
-                int index = tag > 0xFF ? -1 : Array.IndexOf(TABLE_TAGS, (byte)tag);
-                if(entry != null)
-                {
-                    builder.Append(entry.Name);
-                }
-                else if(index >= 0)
-                {
-                    builder.Append(TABLE_CHARACTERS[index]);
-                }
-                else
-                {
-                    _lastTokenizingError = new TokenizationErrorInfo(
-                        String.Format(GlobalResources.LoadString("TagNotFound"), tag.ToString("X")), position);
-                    return false;
-                }
-            }
-
-            text = builder.ToString();
-            return true;
+            return Lexer83Family.DeTokenize(_dictionary, new ReverseTokenFinder[] { _reverseTokenFinder, _reverseUnitTokenFinder }, data, start, length, out text, out _lastTokenizingError);
         }
     }
 }

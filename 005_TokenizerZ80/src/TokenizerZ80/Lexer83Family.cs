@@ -28,9 +28,9 @@ namespace TokenizerZ80
         private bool _bUses84PSpecificStuff = false;
         private bool _bUsesClockStuff = false;
 
-        //Characters the lexer reads itself (digits, '.', EE, the list sign, newline) and their tags
-        private const string TABLE_CHARACTERS = "0123456789.\u00FB\u00E1\n";
-        private static readonly byte[] _tableTags = { 0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x3A, 0x3B, 0xEB, 0x3F };
+        //Characters the lexer reads itself (digits, '.', EE, the list sign, newline) and their tags (TI-73 too)
+        internal const string TABLE_CHARACTERS = "0123456789.\u00FB\u00E1\n";
+        internal static readonly byte[] TABLE_TAGS = { 0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x3A, 0x3B, 0xEB, 0x3F };
         private const byte QUOTE_TAG = 0x2A;
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace TokenizerZ80
                 }
                 else if(index >= 0)
                 {
-                    output.Add(_tableTags[index]);
+                    output.Add(TABLE_TAGS[index]);
                     n++;
                 }
                 else
@@ -672,12 +672,30 @@ namespace TokenizerZ80
         /// <returns>True on success, false otherwise (see LastTokenizingError)</returns>
         public bool DeTokenize(out string text, byte[] data, int start, int length)
         {
+            return DeTokenize(_dictionary, new ReverseTokenFinder[] { _reverseTokenFinder }, data, start, length, out text, out _lastTokenizingError);
+        }
+
+        /// <summary>
+        /// Turns tags back into text (TI-73 and TI-83 family): a byte that is the high byte of a
+        /// two-byte tag of the dictionary is a prefix; names come from the first finder that has the tag,
+        /// else from the table of characters the lexers read themselves.
+        /// </summary>
+        /// <param name="dictionary">The dictionary, for the prefix bytes</param>
+        /// <param name="finders">The finders of this model's tags</param>
+        /// <param name="data">The tags</param>
+        /// <param name="start">Index of the first tag</param>
+        /// <param name="length">Number of bytes</param>
+        /// <param name="text">Out: the text, or null on failure</param>
+        /// <param name="error">Out: what failed and where, or null</param>
+        /// <returns>True on success, false on a tag the finders lack</returns>
+        internal static bool DeTokenize(FunctionDictionary dictionary, ReverseTokenFinder[] finders, byte[] data, int start, int length, out string text, out TokenizationErrorInfo error)
+        {
             StringBuilder builder = new StringBuilder();
             bool[] bIsPrefix = new bool[256];
             text = null;
-            _lastTokenizingError = null;
+            error = null;
 
-            foreach(FunctionEntry entry in _dictionary.Functions)
+            foreach(FunctionEntry entry in dictionary.Functions)
             {
                 if(entry.Tag > 0xFF)
                 {
@@ -695,20 +713,23 @@ namespace TokenizerZ80
                     tag = (ushort)((tag << 8) | data[n++]);
                 }
 
-                int index = tag > 0xFF ? -1 : Array.IndexOf(_tableTags, (byte)tag);
-                FunctionEntry entry = _reverseTokenFinder.FindToken(tag) as FunctionEntry;
-                if(index >= 0)
+                FunctionEntry entry = null;
+                for(int i = 0; i < finders.Length && entry == null; i++)
                 {
-                    builder.Append(TABLE_CHARACTERS[index]);
+                    entry = finders[i].FindToken(tag) as FunctionEntry;
                 }
-                else if(entry != null)
+                int index = tag > 0xFF ? -1 : Array.IndexOf(TABLE_TAGS, (byte)tag);
+                if(entry != null)
                 {
                     builder.Append(entry.Name);
                 }
+                else if(index >= 0)
+                {
+                    builder.Append(TABLE_CHARACTERS[index]);
+                }
                 else
                 {
-                    _lastTokenizingError = new TokenizationErrorInfo(
-                        string.Format(GlobalResources.LoadString("TagNotFound"), "0x" + tag.ToString("X2")), pos);
+                    error = new TokenizationErrorInfo(string.Format(GlobalResources.LoadString("TagNotFound"), tag.ToString("X")), pos);
                     return false;
                 }
             }
