@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Win32;
 using QuameVik;
 using TIConnectUtilLib;
 using Xunit;
@@ -25,10 +26,16 @@ namespace Tests
 			string testFolder = AppDomain.CurrentDomain.BaseDirectory;
 			string apps = Path.GetFullPath(Path.Combine(testFolder, "../../../../stubs/TIConnectApps/bin/TI Connect"));
 			string registry = Path.Combine(Path.GetTempPath(), "TIConnectRegistry" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(registry, "ClassesRoot/ti connect"));
-			File.WriteAllText(Path.Combine(registry, "ClassesRoot/ti connect/values.xml"),
-				"<values><value name=\"Installation Directory\" type=\"string\">" + apps + "</value></values>");
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+
+			// the folder is only kept once found, so the errors come first
+			Assert.Equal("Couldn't open TI Connect registry key", Assert.Throws<Exception>(() => TIConnectUtil.ConnectDirectory).Message);
+			using (RegistryKey key = Registry.ClassesRoot.CreateSubKey("TI Connect"))
+			{
+				key.SetValue("Installation Directory", 1);
+				Assert.Contains("isn't a string", Assert.Throws<Exception>(() => TIConnectUtil.ConnectDirectory).Message);
+				key.SetValue("Installation Directory", apps);
+			}
 			string started = Path.Combine(apps, "started.txt");
 			File.Delete(started);
 
