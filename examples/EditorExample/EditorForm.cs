@@ -3,8 +3,10 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
+using Examples;
 using ProgramEditorControls;
 using TIConnectUtilLib;
+using TIFunctionDictionary;
 using TIParserLib;
 
 namespace EditorExample
@@ -12,12 +14,14 @@ namespace EditorExample
 	/// <summary>
 	/// A window hosting the program editor controls for one calculator:
 	/// EditorExample.exe MODEL [program.txt], MODEL one of ti89, ti92, v200, ti83, ti83p, ti84p, ti73, ti86.
+	/// The program is shown as typed; the parser gets it in the model's PC font.
 	/// </summary>
 	public class EditorForm : Form
 	{
 		private I_TIParser _parser;
 		private ProgramDocumentControlBase _document;
 		private QuickbarSlot _quickbar;
+		private ListBox _lstFunctions;
 		private ReplaceDialog _replace;
 		private Label _lblStatus;
 		private string _strModel;
@@ -48,6 +52,9 @@ namespace EditorExample
 			else
 				_document = new ProgramDocumentControlZ80();
 			Font font = new Font(_parser.FontName, 12);
+			_lblStatus = new Label();
+			_lblStatus.Location = new Point(4, 420);
+			_lblStatus.Size = new Size(632, 20);
 			_document.Location = new Point(0, 32);
 			_document.Font = font;
 			_document.OnNameChanged += new EventHandler(onNameChanged);
@@ -60,10 +67,15 @@ namespace EditorExample
 			_quickbar.Font = font;
 			_quickbar.ListChanged = new EventHandler(onQuickbarChanged);
 
-			_lblStatus = new Label();
-			_lblStatus.Location = new Point(4, 420);
-			_lblStatus.Size = new Size(632, 20);
-			_lblStatus.Text = "F5 inserts the quickbar's function.";
+			// the model's functions, as typed: a drag from the list fills the quickbar
+			_lstFunctions = new ListBox();
+			_lstFunctions.Location = new Point(528, 76);
+			_lstFunctions.Size = new Size(108, 340);
+			_lstFunctions.Sorted = true;
+			foreach (FunctionEntry entry in _parser.Functions.Functions)
+				_lstFunctions.Items.Add(TypedCharacters.ToTyped(model, entry.Name));
+			_lstFunctions.MouseDown += new MouseEventHandler(onFunctionMouseDown);
+			_lblStatus.Text = "Drag a function to the quickbar; F5 inserts the quickbar's function.";
 
 			TIToolbarManager toolbar = new TIToolbarManager(this, new Size(96, 24), new Point(4, 4));
 			toolbar.AddButton("Check syntax").Click += new EventHandler(onCheckSyntax);
@@ -76,6 +88,7 @@ namespace EditorExample
 
 			Controls.Add(_document);
 			Controls.Add(_quickbar);
+			Controls.Add(_lstFunctions);
 			Controls.Add(_lblStatus);
 			ClientSize = new Size(640, 444);
 			KeyPreview = true;
@@ -85,11 +98,19 @@ namespace EditorExample
 		private void onNameChanged(object sender, EventArgs e)
 		{
 			Text = _strModel + " - " + _document.DocumentName.FullName;
+			_lblStatus.Text = _document.DocumentName.ValidateName() ? "" : "Invalid name: a name (and a folder) has 1 to 8 characters";
 		}
 
 		private void onQuickbarChanged(object sender, EventArgs e)
 		{
 			_lblStatus.Text = "Quickbar: " + _quickbar.SelectedString;
+		}
+
+		private void onFunctionMouseDown(object sender, MouseEventArgs e)
+		{
+			int i = _lstFunctions.IndexFromPoint(e.Location);
+			if (i >= 0)
+				_lstFunctions.DoDragDrop(new FunctionDragDropObject((string)_lstFunctions.Items[i]), DragDropEffects.Copy);
 		}
 
 		private void onKeyDown(object sender, KeyEventArgs e)
@@ -105,7 +126,7 @@ namespace EditorExample
 		{
 			ParsedObject parsed;
 			byte[] tokens;
-			if (!_parser.ParseProgram(_document.Text, out parsed))
+			if (!_parser.ParseProgram(TypedCharacters.ToPCFont(_strModel, _document.Text), out parsed))
 			{
 				ParseErrorException error = _parser.LastParseError;
 				_document.GoToInputPosition(error.Position, error.Length);
